@@ -238,8 +238,8 @@ public class StreamGobbler : Stream {
 
 		/// <summary>
 		/// Reader loop: pulls chunks of up to 8192 bytes from the wrapped stream and appends them
-		/// under the lock. It stops only when an IOException is thrown. A read of zero or less
-		/// marks EOF but does not end the loop.
+		/// under the lock. It stops once a read of zero or less has marked EOF and woken the
+		/// readers, or when an IOException is thrown.
 		/// </summary>
 		public override void Run()
 		{
@@ -305,6 +305,8 @@ public class StreamGobbler : Stream {
 						}
 
 						System.Threading.Monitor.PulseAll(sg.synchronizer);
+						if (sg.isEOF)
+							return;
 						// The sleep runs while the lock is still held, so readers wake up only
 						// after it ends.
 						System.Threading.Thread.Sleep(1);
