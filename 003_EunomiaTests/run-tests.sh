@@ -32,4 +32,5 @@ Xvfb :0 -listen tcp -ac >/dev/null 2>&1 &
 echo $! > "$state/xvfb.pid"
 
 cd "$here/.."
-dotnet test Eunomia.SSH2.slnx
+dotnet build Eunomia.SSH2.slnx
+dotnet test Eunomia.SSH2.slnx --no-build
