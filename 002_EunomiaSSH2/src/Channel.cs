@@ -18,19 +18,24 @@ internal class Channel : Stream {
 
 	internal Connection conn;
 	internal int localID;
-	internal int remoteID;
-	internal int remoteWindow;
-	internal int remoteMaxPacket;
+	private int remoteID;
+	private int remoteWindow;
+	private int remoteMaxPacket;
 
 	/// <summary>
 	/// 0 while the server has not answered the open, 1 when open, 2 when refused or closed.
 	/// </summary>
-	internal int state=0;
+	private int state=0;
 	private string failure;
 	private bool eof=false;
 	private bool closeSent=false;
 	private Queue data=new Queue();
 	private int dataPos=0;
+
+	/// <summary>
+	/// Bytes read since the last window adjustment; the window is adjusted once half of it is read.
+	/// </summary>
+	private int consumed=0;
 	private int requestReply=0;
 	private int? exitStatus;
 
@@ -66,10 +71,7 @@ internal class Channel : Stream {
 		lock (this) {
 			switch (msg[0]) {
 				case Constants.SSH_MSG_CHANNEL_OPEN_CONFIRMATION:
-					remoteID=tr.ReadUINT32();
-					remoteWindow=tr.ReadUINT32();
-					remoteMaxPacket=tr.ReadUINT32();
-					state=1;
+					Opened(tr.ReadUINT32(), tr.ReadUINT32(), tr.ReadUINT32());
 					break;
 				case Constants.SSH_MSG_CHANNEL_OPEN_FAILURE:
 					tr.ReadUINT32();
@@ -109,6 +111,18 @@ internal class Channel : Stream {
 			if (state == 2)
 				conn.RemoveChannel(this);
 			Monitor.PulseAll(this);
+		}
+	}
+
+	/// <summary>
+	/// The server's side of the channel, from its confirmation or from its own open.
+	/// </summary>
+	internal void Opened(int remoteID, int window, int maxPacket) {
+		lock (this) {
+			this.remoteID=remoteID;
+			remoteWindow=window;
+			remoteMaxPacket=maxPacket;
+			state=1;
 		}
 	}
 
@@ -176,7 +190,11 @@ internal class Channel : Stream {
 				data.Dequeue();
 				dataPos=0;
 			}
-			SendWindowAdjust(n);
+			consumed += n;
+			if (consumed >= WINDOW / 2) {
+				SendWindowAdjust(consumed);
+				consumed=0;
+			}
 			return n;
 		}
 	}

@@ -258,10 +258,7 @@ public class Connection {
 		}
 
 		Channel c=NewChannel();
-		c.remoteID=remoteID;
-		c.remoteWindow=window;
-		c.remoteMaxPacket=maxPacket;
-		c.state=1;
+		c.Opened(remoteID, window, maxPacket);
 		TypesWriter cw=new TypesWriter(Constants.SSH_MSG_CHANNEL_OPEN_CONFIRMATION);
 		cw.WriteUINT32(remoteID);
 		cw.WriteUINT32(c.localID);

@@ -54,11 +54,12 @@ public class TransportManager {
 		sock.NoDelay=true;
 		stream=sock.GetStream();
 		ClientServerHello csh=new ClientServerHello(stream, stream);
-		km=new KexManager(this, csh, new CryptoWishList(), host, port, verifier, random);
+		CryptoWishList cwl=new CryptoWishList();
+		km=new KexManager(this, csh, cwl, host, port, verifier, random);
 		Thread receiver=new Thread(new ThreadStart(ReceiveLoop));
 		receiver.IsBackground=true;
 		receiver.Start();
-		km.InitiateKEX(new CryptoWishList(), new DHGexParameters());
+		km.InitiateKEX(cwl, new DHGexParameters());
 		return km.GetOrWaitForConnectionInfo(1);
 	}
 
