@@ -186,6 +186,10 @@ namespace Eunomia.SSH2.Examples
 			}
 			input.Close();
 			Console.WriteLine(String.Empty);
+
+			client.Close();
+
+			conn.Close();
 		}
 
 		public static void TrySCP(String fileName)
@@ -252,14 +256,14 @@ namespace Eunomia.SSH2.Examples
 
 			/* Ok, now let's setup the forwarding */
 
-			conn1.CreateLocalPortForwarder(2200, hostName, 22);
+			conn1.CreateLocalPortForwarder(2200, hostName, hostPort);
 
 			/* Connect to your local forwarding port */
 
 			Connection conn2 = new Connection("localhost", 2200);
 
 			// This connects to local port 2200, which conn1 forwards over the first connection to
-			// port 22 on hostName.
+			// hostPort on hostName.
 			conn2.Connect();
 
 			isAuthenticated = conn2.AuthenticateWithPassword(userName, password);
@@ -324,14 +328,14 @@ namespace Eunomia.SSH2.Examples
 			 * on that port back to you.
 			 */
 
-			conn1.RequestRemotePortForwarding(hostName, 2222, hostName, 22);
+			conn1.RequestRemotePortForwarding(hostName, 2222, hostName, hostPort);
 
 			/* Now we try to connect to the remote forward we just opened */
 
 			Connection conn2 = new Connection(hostName, 2222);
 
 			// The server listens on port 2222 and sends each incoming connection back through
-			// conn1 to hostName port 22. conn1 must stay open until this session is done.
+			// conn1 to hostName on hostPort. conn1 must stay open until this session is done.
 			conn2.Connect();
 
 			isAuthenticated = conn2.AuthenticateWithPassword(userName, password);

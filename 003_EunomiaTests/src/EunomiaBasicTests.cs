@@ -70,7 +70,7 @@ namespace Eunomia.Tests
 		{
 			InitFileTransfers();
 						
-			Connection conn = new Connection(hostName);
+			Connection conn = new Connection(hostName, hostPort);
 			conn.Connect();
 			
 			bool res = conn.AuthenticateWithPassword(userName, password);
@@ -151,7 +151,7 @@ namespace Eunomia.Tests
 		{
 			InitFileTransfers();
 			
-			Connection conn = new Connection(hostName);
+			Connection conn = new Connection(hostName, hostPort);
 			conn.Connect();
 			
 			bool res = conn.AuthenticateWithPassword(userName, password);
@@ -183,7 +183,7 @@ namespace Eunomia.Tests
 		[Test]
 		public static void TestLocalForward()
 		{
-			Connection conn = new Connection(hostName);
+			Connection conn = new Connection(hostName, hostPort);
 			conn.Connect();
 
 			bool res = conn.AuthenticateWithPassword(userName, password);
@@ -193,9 +193,9 @@ namespace Eunomia.Tests
 				Assert.Fail("Could not login to ssh server");
 			}
 						
-			// Local port 2200 is tunnelled through conn to port 22 on hostName, so conn2 below
+			// Local port 2200 is tunnelled through conn to hostPort on hostName, so conn2 below
 			// logs in through the tunnel. Port 2200 must be free on this machine.
-			conn.CreateLocalPortForwarder(2200, hostName, 22);
+			conn.CreateLocalPortForwarder(2200, hostName, hostPort);
 
 			Connection conn2 = new Connection("localhost", 2200);
 			conn2.Connect();
@@ -241,7 +241,7 @@ namespace Eunomia.Tests
 		[Test]
 		public static void TestRemoteForward()
 		{
-			Connection conn = new Connection(hostName);
+			Connection conn = new Connection(hostName, hostPort);
 			conn.Connect();
 
 			bool res = conn.AuthenticateWithPassword(userName, password);
@@ -251,9 +251,9 @@ namespace Eunomia.Tests
 				Assert.Fail("Could not login to ssh server");
 			}
 						
-			// The server listens on port 2222 and sends traffic back through conn to hostName:22.
+			// The server listens on port 2222 and sends traffic back through conn to hostName:hostPort.
 			// conn2 then reaches the same server through that forward.
-			conn.RequestRemotePortForwarding(hostName, 2222, hostName, 22);
+			conn.RequestRemotePortForwarding(hostName, 2222, hostName, hostPort);
 
 			Connection conn2 = new Connection(hostName, 2222);
 			conn2.Connect();

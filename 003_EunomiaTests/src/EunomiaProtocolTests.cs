@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using NUnit.Framework;
 
 using Eunomia.SSH2;
@@ -31,6 +32,17 @@ namespace Eunomia.Tests
 			public bool VerifyServerHostkey(string hostname, int port, string serverHostKeyAlgorithm, byte[] serverHostKey)
 			{
 				return false;
+			}
+		}
+
+		class CountingStream : MemoryStream
+		{
+			public int Reads;
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				Reads++;
+				return base.Read(buffer, offset, count);
 			}
 		}
 
@@ -106,6 +118,15 @@ namespace Eunomia.Tests
 		}
 
 		[Test]
+		public static void TestGobblerStopsAtEndOfStream()
+		{
+			CountingStream stream = new CountingStream();
+			Assert.AreEqual(-1, new StreamGobbler(stream).ReadByte());
+			Thread.Sleep(100);
+			Assert.AreEqual(1, stream.Reads);
+		}
+
+		[Test]
 		public static void TestMissingRemoteFile()
 		{
 			Connection conn = Login(hostPort);
@@ -123,8 +144,8 @@ namespace Eunomia.Tests
 		public static void TestForwardingsEnd()
 		{
 			Connection conn = Login(hostPort);
-			conn.CreateLocalPortForwarder(2200, hostName, 22);
-			conn.RequestRemotePortForwarding(hostName, 2222, hostName, 22);
+			conn.CreateLocalPortForwarder(2200, hostName, hostPort);
+			conn.RequestRemotePortForwarding(hostName, 2222, hostName, hostPort);
 
 			conn.CancelRemotePortForwarding(2222);
 			Assert.Throws<SocketException>(delegate { new TcpClient(hostName, 2222); });
