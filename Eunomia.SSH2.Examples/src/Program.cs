@@ -176,7 +176,7 @@ namespace Eunomia.SSH2.Examples
 			// The loop stops when the handle reports closed or when Read returns a negative count.
 			// A zero count writes nothing and moves the offset by zero.
 			while (handle.Closed == false) {
-				readCount = client.Read(handle, offs, buffer, 0, 32768);
+				readCount = client.Read(handle, offs, buffer, 0, buffer.Length);
 				if (readCount < 0) {
 					break;
 				}
@@ -458,7 +458,7 @@ namespace Eunomia.SSH2.Examples
 				for(Int32 j = 0; j < 1; ++j)
 				{
 					rand.NextBytes(tmp);
-					output.Write(tmp, 0, 1024);
+					output.Write(tmp, 0, tmp.Length);
 				}
 			}
 			output.Close();

@@ -69,8 +69,6 @@ public class StreamGobbler : Stream {
     /// thrown or EOF is reported, so data that arrived before a failure is not lost.
     /// </summary>
     public override int ReadByte() {
-    	int b;
-		
 		bool wasInterrupted=false;
 		
 		try
@@ -106,8 +104,7 @@ public class StreamGobbler : Stream {
 			  		}
 			  		else
 			  		{
-						b = (((int) buffer[read_pos++]) & 0xff);
-				    	return b;		  					  			
+				    	return buffer[read_pos++];		  					  			
 			  		}
 		    	}
      	} //end lock

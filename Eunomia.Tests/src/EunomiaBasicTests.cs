@@ -47,9 +47,9 @@ namespace Eunomia.Tests
 			
 			while (true)
 			{
-				string lr2 = lr.ReadLine();
+				string line = lr.ReadLine();
 				
-				if (lr2 == null)
+				if (line == null)
 					break;
 				
 				count++;
@@ -130,7 +130,7 @@ namespace Eunomia.Tests
 				if (h.Closed)
 					break;
 					
-				read = sftp.Read(h, fileOffset, buff, 0, 32768);
+				read = sftp.Read(h, fileOffset, buff, 0, buff.Length);
 				
 				if (read < 0)
 					break;
@@ -317,7 +317,7 @@ namespace Eunomia.Tests
                                         for (int k = 0;k < 1; k++)
 					{
 						r.NextBytes(blk);
-						fs.Write(blk, 0, 1024);
+						fs.Write(blk, 0, blk.Length);
 					}
 
 			fs.Close();

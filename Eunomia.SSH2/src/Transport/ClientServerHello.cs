@@ -33,7 +33,7 @@ public class ClientServerHello {
     	
 		// A 512-byte cap bounds each received line, CR and LF included. ReadLineRN throws on a
 		// longer line.
-		byte[] server_versoin_string_bytes=new byte[512];
+		byte[] server_version_string_bytes=new byte[512];
 
 		/* The server may send garbage lines before its version string, we 
 		 * ignore this garbage according to the ssh standard. This garbage
@@ -42,11 +42,11 @@ public class ClientServerHello {
 
 		for (int remoteIdent=0; remoteIdent < 50; remoteIdent++) 
 		{
-			int len=ReadLineRN(inStream, server_versoin_string_bytes);
+			int len=ReadLineRN(inStream, server_version_string_bytes);
 
 		    /* Make a copy, the array server_version_string_bytes will be reused in the next iteration if needed */
 		    
-		    server_line = StringEncoder.GetString(server_versoin_string_bytes, 0, len);
+		    server_line = StringEncoder.GetString(server_version_string_bytes, 0, len);
 	
 			if (server_line.StartsWith("SSH-", StringComparison.Ordinal))
 			    break;

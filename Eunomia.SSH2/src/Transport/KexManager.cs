@@ -301,12 +301,12 @@ namespace Eunomia.SSH2.Transport {
 	   			if (km==null)
 	   				throw new IOException("Peer sent SSH_MSG_NEWKEYS, but I have no key material ready!");
 
-	   			IBlockCipher cbc;
+	   			IBlockCipher cipher;
 	   			MAC mac;
 
 				try 
 				{
-				    cbc = BlockCipherFactory.CreateCipher(kxs.NP.EncAlgoServerToClient, false, km.EncKeyServerToClient, km.InitialIVServerToClient);
+				    cipher = BlockCipherFactory.CreateCipher(kxs.NP.EncAlgoServerToClient, false, km.EncKeyServerToClient, km.InitialIVServerToClient);
 					mac = new MAC(kxs.NP.MacAlgoServerToClient, km.IntegrityKeyServerToClient);
 				}
 				catch (ArgumentException)
@@ -316,7 +316,7 @@ namespace Eunomia.SSH2.Transport {
 				
 				// Incoming packets switch to the new keys only on the peer's NEWKEYS. Outgoing
 				// packets switched earlier, in FinishKex.
-				tm.ChangeReceiveCipher(cbc, mac);
+				tm.ChangeReceiveCipher(cipher, mac);
 
 				/* Tell the world about the negotiated methods... */
 
@@ -654,12 +654,12 @@ namespace Eunomia.SSH2.Transport {
 			// NEWKEYS must go out under the old keys before the send cipher changes.
 			tm.SendKexMessage(ccpnk.Payload);
 
-			IBlockCipher cbc;
+			IBlockCipher cipher;
 			MAC mac;
 
 	    	try 
 	    	{
-				cbc = BlockCipherFactory.CreateCipher(kxs.NP.EncAlgoClientToServer, true, km.EncKeyClientToServer, km.InitialIVClientToServer);
+				cipher = BlockCipherFactory.CreateCipher(kxs.NP.EncAlgoClientToServer, true, km.EncKeyClientToServer, km.InitialIVClientToServer);
 				mac = new MAC(kxs.NP.MacAlgoClientTOServer, km.IntegrityKeyClientToServer);
 			}
 			catch (ArgumentException) 
@@ -667,7 +667,7 @@ namespace Eunomia.SSH2.Transport {
 				throw new IOException("Fatal error during MAC startup!");
 			}
 
-			tm.ChangeSendCipher(cbc, mac);
+			tm.ChangeSendCipher(cipher, mac);
 
 			// Raises KexFinished once the send side runs on the new keys.
 			tm.KexFinished();
